@@ -9,6 +9,7 @@ namespace Tavern.Common
         /// Twitter is the default value, so an unset SNS choice means Twitter.
         /// </summary>
         Twitter,
-        Weibo
+        Weibo,
+        Stage
     }
 }

@@ -235,7 +235,7 @@ namespace Tavern.Common
         {
             var sucRate = this.SuccessRate(couple, dungeon, cook);
             var suc = sucRate > rand.Invoke(100);
-            this.Quest = suc ? StoreQuestState.Success : StoreQuestState.Failure;
+            this.Quest = suc ? StoreQuestState.Success : StoreQuestState.Fail;
             var story = couple.IndexIn(6);
             // Marks the memory for the current stage before advancing it. Story must stay below 5,
             // or it runs into the next couple's slots.

@@ -1,5 +1,4 @@
 using System;
-using Tavern.Character;
 using UnityEngine;
 
 namespace Tavern.Popup

@@ -14,7 +14,7 @@ namespace Tavern.Social
         void OnEnable()
         {
 			bool enable = false;
-			if (Config.Sns == SNSType.Twitter) {
+			if (Config.Sns == SNS.Twitter) {
 				#if UNITY_ANDROID && !UNITY_EDITOR
 				AndroidJavaClass cls_twitterAPI = new AndroidJavaClass("jp.ne.snowpoptatsu.Twitter4AJ.TwitterAPI");
 				AndroidJavaObject twitterAPI = cls_twitterAPI.CallStatic<AndroidJavaObject> ("getAPI");
@@ -37,7 +37,7 @@ namespace Tavern.Social
 				it.gameObject.SetActive (false);
 			}
 
-			string query = Config.Sns == SNSType.Twitter ? "#勇者27岁独身" : "勇者27岁单身";
+			string query = Config.Sns == SNS.Twitter ? "#勇者27岁独身" : "勇者27岁单身";
 			Picker.SearchPost(this, query, (SNSPost[] posts) => {
 				for(int i=0; i< TimelineItems.Length; i++){
 					if(i < posts.Length){
@@ -52,7 +52,7 @@ namespace Tavern.Social
 
         public void OnTwitterClick()
         {
-			if (Config.Sns == SNSType.Twitter) {
+			if (Config.Sns == SNS.Twitter) {
 				Application.OpenURL ("https://twitter.com/search?q=%23%e5%8b%87%e8%80%8527%e6%ad%b3%e7%8b%ac%e8%ba%ab");
 			} else {
 				Application.OpenURL ("https://s.weibo.com/weibo/%25E5%258B%2587%25E8%2580%258527%25E5%25B2%2581%25E5%258D%2595%25E8%25BA%25AB&Refer=index?sudaref=s.weibo.com&display=0&retcode=6102");

@@ -37,7 +37,7 @@ namespace Tavern.Tavern
         private void Start()
         {
             // On the Stage SNS setting the label keeps whatever text it was given in the scene.
-            if (Config.Sns == Sns.Stage)
+            if (Config.Sns == SNS.Stage)
             {
                 return;
             }

@@ -12,7 +12,7 @@ namespace Tavern.Tavern
 {
     /// <summary>
     /// Ghost helper. The red ghost (ghostID 0) offers a video on odd turns while a quest is active.
-    /// The yellow ghost (ghostID 1) offers to bring back an absent hero during Free quests.
+    /// The yellow ghost (ghostID 1) offers to bring back an absent hero while the quest is not yet done.
     /// Otherwise the ghost is hidden.
     /// </summary>
     public class GhostButton : MonoBehaviour
@@ -54,7 +54,7 @@ namespace Tavern.Tavern
 
         private void Start()
         {
-            if (Store.Turn % 2 == 1 && Store.Quest != QuestType.Free)
+            if (Store.Turn % 2 == 1 && Store.Quest != StoreQuestState.Yet)
             {
                 ghostID = 0;
                 GetComponent<Image>().sprite = Resources.Load<Sprite>("Icon/ghost_red");
@@ -62,7 +62,7 @@ namespace Tavern.Tavern
             }
             else
             {
-                if (Store.Quest == QuestType.Free && Store.Hero.Any(e => e.State == StoreHeroState.Absent))
+                if (Store.Quest == StoreQuestState.Yet && Store.Hero.Any(e => e.State == StoreHeroState.Absent))
                 {
                     ghostID = 1;
                     GetComponent<Image>().sprite = Resources.Load<Sprite>("Icon/ghost_yellow");

@@ -96,7 +96,7 @@ namespace Tavern.Tavern
             if (!advice && HeroID != Store.HeroQuest && HeroID != Store.HeroOffense
                 && HeroID != Store.HeroDefense && !Rival)return;
             // The quest hero gets no emote during an active quest with nothing to drop.
-            if (HeroID == Store.HeroQuest && Store.Quest != QuestType.Free && Store.Drop.Length == 0)return;
+            if (HeroID == Store.HeroQuest && Store.Quest != StoreQuestState.Yet && Store.Drop.Length == 0)return;
             emoGO = Instantiate(EmoPrefab, transform.parent);
             emoGO.GetComponent<EmoImage>().Dot();
             emoGO.GetComponent<EmoImage>().Callback = OnClick;
