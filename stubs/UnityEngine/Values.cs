@@ -226,6 +226,14 @@ namespace UnityEngine
     public static class Application
     {
         /// <summary>
+        /// The player's package name, set in the build settings (not here).
+        /// </summary>
+        public static string identifier
+        {
+            get { return "com.example.tavern"; }
+        }
+
+        /// <summary>
         /// No browser here: the address is printed.
         /// </summary>
         public static void OpenURL(string url)

@@ -112,6 +112,8 @@ public class TavernCanvas : MonoBehaviour {
   }
 
   public void Review () {
+    Application.OpenURL ("market://details?id=" + Application.identifier);
+    ReviewGO.SetActive (false);
   }
 }
 }
