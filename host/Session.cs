@@ -83,12 +83,13 @@ namespace Host
         }
 
         /// <summary>
-        /// Clicks the first active button, in tree order, whose object is named so, or whose label says so.
+        /// Clicks the first active button, in tree order, whose object is named so (or ends its path), or
+        /// whose label says so.
         /// </summary>
         public void Click(string name)
         {
             var button = objects().Select(e => e.GetComponent<Button>())
-                .FirstOrDefault(b => b != null && b.interactable && (shown(b.gameObject) == name || label(b.transform) == name));
+                .FirstOrDefault(b => b != null && b.interactable && (named(b.gameObject, name) || label(b.transform) == name));
             if (button == null)
             {
                 Engine.Out.WriteLine("no button " + name);
@@ -99,7 +100,7 @@ namespace Host
 
         public void Type(string name, string text)
         {
-            var input = objects().Select(e => e.GetComponent<InputField>()).FirstOrDefault(e => e != null && shown(e.gameObject) == name);
+            var input = objects().Select(e => e.GetComponent<InputField>()).FirstOrDefault(e => e != null && named(e.gameObject, name));
             if (input == null)
             {
                 Engine.Out.WriteLine("no input " + name);
@@ -126,6 +127,14 @@ namespace Host
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The object's name, or the end of its path such as "Chair0/EmoPrefab".
+        /// </summary>
+        static bool named(GameObject go, string name)
+        {
+            return shown(go) == name || path(go.transform).EndsWith("/" + name);
         }
 
         static string shown(GameObject go)
