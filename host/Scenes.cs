@@ -239,6 +239,7 @@ namespace Host
             { "SwallowImage.OnSkipClick", new (string, object)[] { ("MenuGO/Skip", null) } },
             { "SwallowImage.OnLogClick", new (string, object)[] { ("MenuGO/Log", null) } },
             { "ConfigGO.OnMessageBackClick", new (string, object)[] { ("MessagePage/MessageBack", null) } },
+            { "ConfigGO.OnCouponClick", new (string, object)[] { ("ButtonsPage/Coupon", null) } },
             { "ConfigGO.OnCouponSendClick", new (string, object)[] { ("CouponPage/SendButton", null) } },
             { "ConfigGO.OnCouponBackClick", new (string, object)[] { ("CouponPage/CouponBack", null) } },
             { "ConfigGO.OnCreditItemClick", new (string, object)[] { ("CreditPage/DOTween", "http://dotween.demigiant.com") } },

@@ -149,7 +149,7 @@ namespace Host
 
         static string plain(string text)
         {
-            return Regex.Replace(text, "</?color[^>]*>", "");
+            return Regex.Replace(text, "</?color[^>]*>", "").Replace("\n", "\\n");
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using Host;
+using Tavern.Common;
+using Tavern.Tavern;
 using UnityEngine;
 
 namespace Tavern.Tests
@@ -17,6 +20,36 @@ namespace Tavern.Tests
         {
             Engine.Out = output;
             Session = new Session(prefs, seed);
+        }
+
+        /// <summary>
+        /// A save past the tutorial, with the first heroes named, changed by setup.
+        /// </summary>
+        public static void Save(string prefs, Action<Store> setup)
+        {
+            var store = new Store();
+            store.Init();
+            store.Tutorial = 2;
+            store.Review = 1;
+            store.StepAt = Util.Now;
+            store.Turn = 1;
+            for (var i = 0; i < 6; i++)
+            {
+                store.Hero[i].Name = new[] { "阿剑", "小弓", "小法", "小治", "小盗", "小拳" }[i];
+            }
+            setup(store);
+            PlayerPrefs.FilePath = prefs;
+            PlayerPrefs.SetString("tavern_store", JsonUtility.ToJson(store));
+            PlayerPrefs.Save();
+        }
+
+        /// <summary>
+        /// Taps a hero (or the rival copy) on the tavern's map.
+        /// </summary>
+        public string ClickHero(int heroID, bool rival = false)
+        {
+            var hero = find<HeroImage>(e => e.HeroID == heroID && e.Rival == rival);
+            return Do("click " + hero.transform.parent.name + "/" + hero.name.Replace("(Clone)", ""));
         }
 
         /// <summary>
@@ -45,6 +78,28 @@ namespace Tavern.Tests
         }
 
         /// <summary>
+        /// Clicks the button on a component's object, for rows that share one name.
+        /// </summary>
+        public string Tap(Component c)
+        {
+            c.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            return Do("wait 0.1");
+        }
+
+        /// <summary>
+        /// Taps the scene until the text appears, at most times taps.
+        /// </summary>
+        public string NextUntil(string text, string scene, int times = 15)
+        {
+            var screen = Session.Screen();
+            for (var i = 0; i < times && !screen.Contains(text); i++)
+            {
+                screen = Do("wait 2", "click " + scene);
+            }
+            return screen;
+        }
+
+        /// <summary>
         /// What was printed since the last call (sounds, ads, logs).
         /// </summary>
         public string Printed()
@@ -56,19 +111,45 @@ namespace Tavern.Tests
 
         public T Find<T>() where T : Component
         {
-            return Engine.Roots.Select(e => find<T>(e.transform)).FirstOrDefault(e => e != null);
+            return find<T>(e => true);
         }
 
-        static T find<T>(Transform t) where T : Component
+        public T[] FindAll<T>() where T : Component
+        {
+            return Engine.Roots.SelectMany(e => all<T>(e.transform)).ToArray();
+        }
+
+        static System.Collections.Generic.IEnumerable<T> all<T>(Transform t) where T : Component
         {
             var c = t.GetComponent<T>();
             if (c != null && t.gameObject.activeInHierarchy)
+            {
+                yield return c;
+            }
+            foreach (Transform child in t)
+            {
+                foreach (var e in all<T>(child))
+                {
+                    yield return e;
+                }
+            }
+        }
+
+        static T find<T>(Func<T, bool> match) where T : Component
+        {
+            return Engine.Roots.Select(e => find(e.transform, match)).FirstOrDefault(e => e != null);
+        }
+
+        static T find<T>(Transform t, Func<T, bool> match) where T : Component
+        {
+            var c = t.GetComponent<T>();
+            if (c != null && t.gameObject.activeInHierarchy && match(c))
             {
                 return c;
             }
             foreach (Transform child in t)
             {
-                var found = find<T>(child);
+                var found = find(child, match);
                 if (found != null)
                 {
                     return found;

@@ -162,12 +162,14 @@ namespace Tavern.Tavern
 				Offense = couple.Chief,
 				Defense = couple.Buddy,
 			};
+			BackStack.Clear();
 			SceneManager.LoadScene("hearth");
 		}
 
 		public void OnRivalClick()
 		{
 			RivalCanvas.HeroID = selectedID - Store.Story.Length * 5;
+			BackStack.Clear();
 			SceneManager.LoadScene("rival");
 		}
 
