@@ -28,6 +28,7 @@ namespace Host
                         Config.Sns = args[i + 1] == "twitter" ? SNS.Twitter : SNS.Weibo;
                         break;
                     case "--device":
+                        SystemInfo.deviceUniqueIdentifier = args[i + 1];
                         break;
                     default:
                         Console.Error.WriteLine("unknown option " + args[i]);

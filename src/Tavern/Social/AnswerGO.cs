@@ -6,6 +6,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using Tavern.Common;
+using Stubs;
 
 
 namespace Tavern.Social
@@ -99,6 +100,7 @@ namespace Tavern.Social
 			} else {
 				d ["sortKey"] = mtime;
 			}
+			StartCoroutine (QAServer.Update ("queue/" + targetPost, d, fetchPostQueue));
 
 			if(Audio != null){
 				Audio.PlayOK ();
@@ -120,15 +122,69 @@ namespace Tavern.Social
 		void fetchPostQueue ()
 		{
 			long now = Util.Now;
-			Destroy (gameObject);
+			string own = PlayerPrefs.GetString (QuestionGO.StoreKey);
+			StartCoroutine (QAServer.Get ("queue", (value) => {
+				// The lowest sortKey comes first, leaving out the player's own post and those skipped
+				// within ignoreSec.
+				string key = null;
+				PostQueue target = null;
+				foreach (KeyValuePair<string,object> pair in (Dictionary<string,object>)value) {
+					long time;
+					if (pair.Key == own || (ignoreKeys.TryGetValue (pair.Key, out time) && time + ignoreSec > now)) {
+						continue;
+					}
+					Dictionary<string,object> d = (Dictionary<string,object>)pair.Value;
+					PostQueue q = new PostQueue () {
+						sortKey = (long)d ["sortKey"],
+						answer = (int)(long)d ["answer"],
+						mtime = (long)d ["mtime"]
+					};
+					if (target == null || q.sortKey < target.sortKey) {
+						key = pair.Key;
+						target = q;
+					}
+				}
+				if (target == null) {
+					// 2 tells CatGO that no one is waiting for an answer.
+					CloseCallback (2);
+					Destroy (gameObject);
+					return;
+				}
+				targetPost = key;
+				targetPostAnswers = target.answer;
+				fetchPost (key);
+			}));
 		}
 
 		void fetchPost (string key)
 		{
+			StartCoroutine (QAServer.Get ("posts/" + key, (value) => {
+				QuestionText.text = Post.Parse ((Dictionary<string,object>)value).question;
+				AnswerInput.text = string.Empty;
+				LoadingGO.SetActive (false);
+				ContentGO.SetActive (true);
+			}));
 		}
 		
 		void sendAnswer ()
 		{
+			Dictionary<string,object> answer = new Dictionary<string,object> ();
+			answer ["body"] = AnswerInput.text;
+			answer ["by"] = SystemInfo.deviceUniqueIdentifier;
+			answer ["thanks"] = false;
+			StartCoroutine (QAServer.Push ("posts/" + targetPost + "/answers", answer, (_) => {
+				// The queue entry moves back as OnRetryClick sorts it, with one answer more.
+				targetPostAnswers++;
+				long mtime = Util.Now;
+				Dictionary<string,object> d = new Dictionary<string,object> ();
+				d ["answer"] = targetPostAnswers;
+				d ["mtime"] = mtime;
+				d ["sortKey"] = long.Parse (string.Format ("{0}{1}", targetPostAnswers, mtime));
+				StartCoroutine (QAServer.Update ("queue/" + targetPost, d, () => {
+					CloseCallback (1);
+					Destroy (gameObject);
+				}));
+			}));
 		}
 
 		void ignoreTarget ()

@@ -5,6 +5,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using Tavern.Common;
+using Stubs;
 
 
 namespace Tavern.Social
@@ -25,6 +26,11 @@ namespace Tavern.Social
 		public CommonAudioSource Audio;
 		public Action<string, string, Action>FocusCallback = (string q, string a, Action done) => { };
 		public Action<bool>CloseCallback = (_) => { };
+
+		/// <summary>
+		/// The PlayerPrefs key of the player's own post.
+		/// </summary>
+		public const string StoreKey = "tavern_question";
 
 		void Start ()
 		{
@@ -66,6 +72,23 @@ namespace Tavern.Social
 
 		void sendPost ()
 		{
+			Dictionary<string,object> post = new Dictionary<string,object> ();
+			post ["question"] = QuestionInput.text;
+			post ["postBy"] = SystemInfo.deviceUniqueIdentifier;
+			StartCoroutine (QAServer.Push ("posts", post, (key) => {
+				// A new post waits in the queue with no answers, sorted by its time.
+				long mtime = Util.Now;
+				Dictionary<string,object> d = new Dictionary<string,object> ();
+				d ["sortKey"] = mtime;
+				d ["answer"] = 0;
+				d ["mtime"] = mtime;
+				StartCoroutine (QAServer.Update ("queue/" + key, d, () => {
+					PlayerPrefs.SetString (StoreKey, key);
+					PlayerPrefs.Save ();
+					CloseCallback (true);
+					Destroy (gameObject);
+				}));
+			}));
 		}
 
 		public void OnCloseClick ()
@@ -81,6 +104,15 @@ namespace Tavern.Social
 
 		void fetchPost ()
 		{
+			string key = PlayerPrefs.GetString (StoreKey);
+			if (key.Length > 0) {
+				StartCoroutine (QAServer.Get ("posts/" + key, (value) => {
+					ContentGO.SetActive (true);
+					LoadingGO.SetActive (false);
+					showPost (Post.Parse ((Dictionary<string,object>)value));
+				}));
+				return;
+			}
 			ContentGO.SetActive (true);
 			LoadingGO.SetActive (false);
 			showForm ();

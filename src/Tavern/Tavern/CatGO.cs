@@ -1,9 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using Tavern.Common;
 using Tavern.Social;
+using Stubs;
 
 
 namespace Tavern.Tavern
@@ -53,16 +55,36 @@ namespace Tavern.Tavern
 
 		void Start ()
 		{
-
+			checkUnread ();
 		}
 
 		void checkUnread ()
 		{
-
+			string key = PlayerPrefs.GetString (QuestionGO.StoreKey);
+			if (key.Length == 0) {
+				return;
+			}
+			StartCoroutine (QAServer.Get ("posts/" + key, (value) => {
+				if (Post.Parse ((Dictionary<string,object>)value).answers.Count > 0) {
+					showEmo ();
+				}
+			}));
 		}
 
 		public void OnBlackClick ()
 		{
+			MapScroll.Focus (BlackRT);
+			// Answer 1 is "有".
+			PopupPanel.DoneCallback = (result) => {
+				if (result.Answer == 1) {
+					showQuestion ();
+				} else {
+					MapScroll.Unfocus ();
+				}
+			};
+			PopupPanel.ShowPopup (scriptBlack);
+			Destroy (emoGO);
+			Audio.PlayOK ();
 		}
 
 		void showQuestion ()
@@ -114,6 +136,19 @@ namespace Tavern.Tavern
 
 		public void OnWhiteClick ()
 		{
+			MapScroll.Focus (WhiteRT);
+			// Answer 1 is "聊聊".
+			PopupPanel.DoneCallback = (result) => {
+				if (result.Answer == 1) {
+					AnswerGO a = Instantiate (AnswerPrefab, UIContentTransform).GetComponent<AnswerGO> ();
+					a.CloseCallback = onAnswerClose;
+					a.Audio = Audio;
+				} else {
+					MapScroll.Unfocus ();
+				}
+			};
+			PopupPanel.ShowPopup (scriptWhite);
+			Audio.PlayOK ();
 		}
 
 		void onAnswerClose (int result)
