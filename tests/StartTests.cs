@@ -86,6 +86,8 @@ namespace Tavern.Tests
         public void TheQuestScenePlaysTheBranchOfItsOutcome(bool success, string shown, string skipped, string title)
         {
             var p = new Player(Prefs);
+            // The start loads its scene again once the social network has answered.
+            p.Do("wait 1");
             SwallowImage.ChiefID = 0;
             SwallowImage.BuddyID = 1;
             SwallowImage.DungeonID = 0;

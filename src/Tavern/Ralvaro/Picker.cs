@@ -70,12 +70,27 @@ namespace Tavern.Ralvaro {
             });
         }
         /// <summary>
-        /// Fills nothing and only runs the callback at once; a null callback is ignored.
+        /// Takes the first two of each linked hero's ranking as its rivals "a" and "b" (both or
+        /// none), asking one hero after another, then runs the callback once; a null callback is
+        /// ignored.
         /// </summary>
         public static void CacheRival(MonoBehaviour owner, StoreSO store, Action callback) {
-            if (callback != null) {
-                callback();
+            cacheRival(owner, store.Hero.Where(e => e.TwID > 0).Select(e => e.TwID).ToList(), callback);
+        }
+        private static void cacheRival(MonoBehaviour owner, List<long> heroTwIDs, Action callback) {
+            if (heroTwIDs.Count == 0) {
+                if (callback != null) {
+                    callback();
+                }
+                return;
             }
+            var heroTwID = heroTwIDs[0];
+            pickerImpl.Calc(owner, new long[] { }, new long[] { heroTwID }, users => {
+                if (users.Length >= 2) {
+                    rivalCache[heroTwID] = new Dictionary<string, SNSUser> { { "a", users[0] }, { "b", users[1] } };
+                }
+                cacheRival(owner, heroTwIDs.Skip(1).ToList(), callback);
+            });
         }
 
         public static void Search(MonoBehaviour owner, string query, Action<SNSUser[]> callback) {
@@ -105,6 +120,9 @@ namespace Tavern.Ralvaro {
 
         private IEnumerator Start() {
             StartCoroutine(stepLoading(0));
+            Picker.PickHeroineRank(this, Famous, users => {
+                listUsers(users);
+            });
             // The back handler is registered half a second after the loading animation starts, so
             // a back press before then does not reach this picker.
             yield return new WaitForSeconds(0.5f);

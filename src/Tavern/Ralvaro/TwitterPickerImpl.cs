@@ -15,10 +15,34 @@ namespace Tavern.Ralvaro {
         private const int friendHeroinLimit = 10;
 
         /// <summary>
-        /// Returns without calling the callback, so callers of this implementation never receive a
-        /// ranking.
+        /// Runs on owner as a coroutine. The callback gets up to friendHeroinLimit users: famous
+        /// first, then the accounts the seeds follow, those followed by more seeds first, then the
+        /// authors of the liked tweets, without the seeds and repeats. It gets an empty array when
+        /// there is nothing to look up or the lookup fails.
         /// </summary>
         public void Calc(MonoBehaviour owner, long[] famous, long[] seed, System.Action<SNSUser[]> callback) {
+            owner.StartCoroutine(calc(famous, seed, callback));
+        }
+        private IEnumerator calc(long[] famous, long[] seed, System.Action<SNSUser[]> callback) {
+            var friends = new List<long>();
+            foreach (var id in seed) {
+                yield return friendsIDs(id, "-1", friends);
+            }
+            var favorites = new Tweet[] { };
+            yield return favoritesList(tweets => favorites = tweets);
+            // OrderByDescending is stable, so accounts followed by as many seeds keep their order.
+            var ids = famous
+                .Concat(friends.GroupBy(e => e).OrderByDescending(e => e.Count()).Select(e => e.Key))
+                .Concat(favorites.Select(e => e.user.id))
+                .Where(e => !seed.Contains(e))
+                .Distinct()
+                .Take(friendHeroinLimit)
+                .ToList();
+            if (ids.Count == 0) {
+                callback(new SNSUser[] { });
+                yield break;
+            }
+            yield return usersLookup(ids, callback);
         }
         private IEnumerator friendsIDs(long userID, string cursor, List<long> result) {
             var prm = new Dictionary<string, string>();

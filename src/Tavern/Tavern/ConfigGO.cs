@@ -53,6 +53,23 @@ namespace Tavern.Tavern
 
         public void OnSNSClick()
         {
+            if (Config.Sns == SNS.Stage)
+            {
+                return;
+            }
+            if (Weibo.HasSession)
+            {
+                Weibo.LogOut();
+                SNSText.text = "登陆weibo";
+            }
+            else
+            {
+                Weibo.LogIn(() =>
+                {
+                    SNSText.text = "weibo登出";
+                }, () => { });
+            }
+            Audio.PlayOK();
         }
 
         public void OnMessageClick()

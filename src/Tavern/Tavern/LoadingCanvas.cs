@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Tavern.Common;
 using Tavern.Ralvaro;
+using WeiboKit;
 
 #pragma warning disable 649
 
@@ -17,6 +18,7 @@ namespace Tavern.Tavern
 
         private void Start()
         {
+            Weibo.Init(Config.WeiboAppKey);
             // check runs at start and again after rank and rival caching, and each call loads a
             // scene. The first call may change scene before the caching finishes.
             check();
