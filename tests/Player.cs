@@ -49,7 +49,8 @@ namespace Tavern.Tests
         public string ClickHero(int heroID, bool rival = false)
         {
             var hero = find<HeroImage>(e => e.HeroID == heroID && e.Rival == rival);
-            return Do("click " + hero.transform.parent.name + "/" + hero.name.Replace("(Clone)", ""));
+            var chair = hero.transform.parent;
+            return Do(string.Format("click {0}/{1}/HeroPrefab", chair.parent.name, chair.name));
         }
 
         /// <summary>

@@ -31,7 +31,9 @@ namespace Tavern.Tests
             Assert.DoesNotContain("第4天", screen);
 
             Assert.StartsWith("== loading ==", p.Do("click Config", "click Step"));
-            Assert.Contains("TurnText \"第4天\"", p.Do("wait 0.2"));
+            p.Printed();
+            Assert.StartsWith("== tavern ==", p.Do("wait 0.2"));
+            Assert.Contains("event 4day", p.Printed());
             Assert.Equal(4, p.Session.Store.Turn);
 
             Assert.DoesNotContain("Money \"10000\"", p.Do("wait 2", "click Config", "click Money"));
@@ -156,7 +158,8 @@ namespace Tavern.Tests
             p.NextUntil("Answer2Button", "Popup");
             p.Do("click 看", "wait 2", "click Popup");
             Assert.StartsWith("== movie ==", p.Do());
-            Assert.Contains("第4天", p.Do("wait 0.3"));
+            p.Do("wait 0.3");
+            Assert.Contains("event 4day", p.Printed());
 
             Player.Save(Prefs, s =>
             {
