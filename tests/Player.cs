@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Host;
@@ -48,7 +49,7 @@ namespace Tavern.Tests
         /// </summary>
         public string ClickHero(int heroID, bool rival = false)
         {
-            var hero = find<HeroImage>(e => e.HeroID == heroID && e.Rival == rival);
+            var hero = FindAll<HeroImage>().First(e => e.HeroID == heroID && e.Rival == rival);
             var chair = hero.transform.parent;
             return Do(string.Format("click {0}/{1}/HeroPrefab", chair.parent.name, chair.name));
         }
@@ -112,7 +113,7 @@ namespace Tavern.Tests
 
         public T Find<T>() where T : Component
         {
-            return find<T>(e => true);
+            return FindAll<T>().FirstOrDefault();
         }
 
         public T[] FindAll<T>() where T : Component
@@ -120,7 +121,7 @@ namespace Tavern.Tests
             return Engine.Roots.SelectMany(e => all<T>(e.transform)).ToArray();
         }
 
-        static System.Collections.Generic.IEnumerable<T> all<T>(Transform t) where T : Component
+        static IEnumerable<T> all<T>(Transform t) where T : Component
         {
             var c = t.GetComponent<T>();
             if (c != null && t.gameObject.activeInHierarchy)
@@ -134,29 +135,6 @@ namespace Tavern.Tests
                     yield return e;
                 }
             }
-        }
-
-        static T find<T>(Func<T, bool> match) where T : Component
-        {
-            return Engine.Roots.Select(e => find(e.transform, match)).FirstOrDefault(e => e != null);
-        }
-
-        static T find<T>(Transform t, Func<T, bool> match) where T : Component
-        {
-            var c = t.GetComponent<T>();
-            if (c != null && t.gameObject.activeInHierarchy && match(c))
-            {
-                return c;
-            }
-            foreach (Transform child in t)
-            {
-                var found = find(child, match);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
     }
 }
