@@ -13,6 +13,20 @@ namespace Tavern.Tests
             p.Do("click 选择名字", "wait 1", "type NameInput " + heroName, "click OK", "wait 1", "click Commit", "wait 1");
         }
 
+        Player quest(bool success)
+        {
+            var p = new Player(Prefs);
+            // The start loads its scene again once the social network has answered.
+            p.Do("wait 1");
+            SwallowImage.ChiefID = 0;
+            SwallowImage.BuddyID = 1;
+            SwallowImage.DungeonID = 0;
+            SwallowImage.Story = 1;
+            SwallowImage.Success = success;
+            Engine.LoadScene("quest");
+            return p;
+        }
+
         [Fact]
         public void ANewSaveStartsTheTutorialAndADoneOneTheTavern()
         {
@@ -85,15 +99,7 @@ namespace Tavern.Tests
         [InlineData(false, "我的便当……", "嘿嘿，便当分你一半！", "冒险失败")]
         public void TheQuestScenePlaysTheBranchOfItsOutcome(bool success, string shown, string skipped, string title)
         {
-            var p = new Player(Prefs);
-            // The start loads its scene again once the social network has answered.
-            p.Do("wait 1");
-            SwallowImage.ChiefID = 0;
-            SwallowImage.BuddyID = 1;
-            SwallowImage.DungeonID = 0;
-            SwallowImage.Story = 1;
-            SwallowImage.Success = success;
-            Engine.LoadScene("quest");
+            var p = quest(success);
             p.Do("wait 5", "click Auto", "wait 20");
 
             var log = p.Do("click Log");
@@ -104,6 +110,18 @@ namespace Tavern.Tests
             Assert.Equal(2, result.Story);
             Assert.Equal(new[] { true, true, false, false, false }, result.HeartImage.Select(e => e.color == Color.white));
             Assert.StartsWith("== tavern ==", p.Do("click Log", "click ResultGO", "wait 3"));
+        }
+
+        [Fact]
+        public void ALogLineReplaysFromThereAndClosesTheLogForTheBackKey()
+        {
+            var p = quest(true);
+            p.Do("wait 6", "click quest", "wait 2", "click quest", "wait 2", "click Log", "click LogPrefab", "wait 2");
+            p.Printed();
+            Assert.DoesNotContain("LogScroll", p.Do("back", "wait 1"));
+            Assert.DoesNotContain("sound", p.Printed());
+            // Nothing of the quest is left on the back key in the tavern.
+            Assert.StartsWith("== tavern ==", p.Do("click Skip", "wait 10", "click ResultGO", "wait 3", "back"));
         }
     }
 }

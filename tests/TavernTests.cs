@@ -224,6 +224,18 @@ namespace Tavern.Tests
         }
 
         [Fact]
+        public void ATabClosedOrSwitchedTakesItsPagesBackEntriesWithIt()
+        {
+            Player.Save(Prefs, s => { });
+            var p = new Player(Prefs);
+            p.Do("wait 2", "click Graph", "wait 1", "click Hero0", "wait 1", "click Graph", "wait 1", "back");
+            Assert.Equal(0, Engine.Exceptions);
+
+            Assert.Contains("MemoryPrefab", p.Do("click Graph", "wait 1", "click Hero0", "wait 1", "click Book", "wait 1"));
+            Assert.DoesNotContain("MemoryPrefab", p.Do("back", "wait 1"));
+        }
+
+        [Fact]
         public void TheAlbumReplaysQuestConfessionAndRivalMemories()
         {
             Player.Save(Prefs, s =>

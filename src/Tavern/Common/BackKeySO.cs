@@ -12,6 +12,11 @@ namespace Tavern.Common
     {
         private Stack<Action> stack = new Stack<Action>();
 
+        public int Count
+        {
+            get { return stack.Count; }
+        }
+
         public void Push(Action handler)
         {
             stack.Push(handler);

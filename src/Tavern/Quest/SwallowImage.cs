@@ -206,8 +206,8 @@ namespace Tavern.Quest {
             setAutoSkipColor();
             if(LogScroll.IsActive()){
             Audio.PlayOK();
-            // Each push here is matched by a pop when the log closes, both through this same
-            // toggle.
+            // Each push here is matched by a pop when the log closes, through this same toggle
+            // or a click on one of its lines.
             BackStack.Push(OnLogClick);
             }else{
             Audio.PlayNG();
@@ -321,6 +321,7 @@ namespace Tavern.Quest {
 
         private void onLogClick(int cursorAt, int lineAt, int logAt) {
             LogScroll.gameObject.SetActive(false);
+            BackStack.Pop();
             if (popupGameObject == null) {
                 return;
             }

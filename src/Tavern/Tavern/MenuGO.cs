@@ -36,6 +36,7 @@ namespace Tavern.Tavern
 		public CommonAudioSource Audio;
 
 		private int showIdx = -1;
+		private int backDepth;
 		private GameObject contentGO;
 		private Sequence shopJump;
 
@@ -162,9 +163,15 @@ namespace Tavern.Tavern
 				// showIdx is read when the back key fires, so it closes whichever tab is open
 				// then.
 				BackStack.Push(() => tabNow(showIdx));
+				backDepth = BackStack.Count;
 			}
 			else 
 			{
+				// The open page's own entries go with it, leaving the menu's on top.
+				while (BackStack.Count > backDepth)
+				{
+					BackStack.Pop();
+				}
 				Close();
 			}
 			if (showIdx == idx)
