@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Host;
@@ -30,7 +31,10 @@ namespace Tavern.Tests
         /// </summary>
         string twitter(params string[] commands)
         {
-            tavern();
+            if (!File.Exists(Prefs))
+            {
+                tavern();
+            }
             var start = new ProcessStartInfo("dotnet", $"\"{typeof(Session).Assembly.Location}\" --prefs \"{Prefs}\" --seed 1 --sns twitter")
             {
                 RedirectStandardInput = true,
@@ -108,6 +112,22 @@ namespace Tavern.Tests
             Assert.Contains("HeroName0 \"铁壁阿强\"", output);
             // 1002 follows 1103 first.
             Assert.Contains("NewHeroPrefab/NameText \"铁匠铺\"", output);
+        }
+
+        [Fact]
+        public void OnTwitterAHeroLinkedInOneRunHasItsAccountsRivalsAfterARestart()
+        {
+            Player.Save(Prefs, s =>
+            {
+                s.Grade = 4;
+                s.Story[0] = 1;
+                s.Hero[1].Rival = 1;
+            });
+            twitter("wait 1", "click Graph", "wait 1", "click Hero0", "wait 1", "click 从SNS决定", "wait 1", "click 铁壁阿强", "wait 1");
+            // The start loads its scene again once the caching is done, seating the rival copy anew.
+            var copy = twitter("wait 2").Split('\n').Last(e => e.EndsWith("/BackImage <Rival/0a_1>"));
+            var output = twitter("wait 2", "click " + string.Join("/", copy.Split('/').Skip(3).Take(3)), "wait 3");
+            Assert.Contains("rival/PopupPrefab/NameText \"铁匠铺\"", output);
         }
 
         [Fact]

@@ -14,14 +14,25 @@ namespace Tavern.Ralvaro {
     public class TwitterPickerImpl : IPicker {
         private const int friendHeroinLimit = 10;
 
+        private class Runner : MonoBehaviour {
+            void Awake() {
+                DontDestroyOnLoad(this);
+            }
+        }
+        private static Runner runner;
+
         /// <summary>
-        /// Runs on owner as a coroutine. The callback gets up to friendHeroinLimit users: famous
-        /// first, then the accounts the seeds follow, those followed by more seeds first, then the
-        /// authors of the liked tweets, without the seeds and repeats. It gets an empty array when
-        /// there is nothing to look up or the lookup fails.
+        /// Runs as a coroutine on an object that survives scene loads, as the start's caching
+        /// outlives the loading scene that asks for it. The callback gets up to friendHeroinLimit
+        /// users: famous first, then the accounts the seeds follow, those followed by more seeds
+        /// first, then the authors of the liked tweets, without the seeds and repeats. It gets an
+        /// empty array when there is nothing to look up or the lookup fails.
         /// </summary>
         public void Calc(MonoBehaviour owner, long[] famous, long[] seed, System.Action<SNSUser[]> callback) {
-            owner.StartCoroutine(calc(famous, seed, callback));
+            if (runner == null) {
+                runner = new GameObject("TwitterPicker").AddComponent<Runner>();
+            }
+            runner.StartCoroutine(calc(famous, seed, callback));
         }
         private IEnumerator calc(long[] famous, long[] seed, System.Action<SNSUser[]> callback) {
             var friends = new List<long>();
