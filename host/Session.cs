@@ -83,13 +83,14 @@ namespace Host
         }
 
         /// <summary>
-        /// Clicks the first active button, in tree order, whose object is named so (or ends its path), or
-        /// whose label says so.
+        /// Clicks the first active button, in tree order, whose object is named so (or ends its path),
+        /// whose label says so, or whose image shows the sprite so named.
         /// </summary>
         public void Click(string name)
         {
             var button = objects().Select(e => e.GetComponent<Button>())
-                .FirstOrDefault(b => b != null && b.interactable && (named(b.gameObject, name) || label(b.transform) == name));
+                .FirstOrDefault(b => b != null && b.interactable
+                    && (named(b.gameObject, name) || label(b.transform) == name || b.GetComponent<Image>()?.sprite?.name == name));
             if (button == null)
             {
                 Engine.Out.WriteLine("no button " + name);

@@ -41,6 +41,15 @@ namespace Tavern.Tests
         }
 
         [Fact]
+        public void APurchaseWhileTheMoneyCountsUpLeavesTheCounterAtTheStoresMoney()
+        {
+            Player.Save(Prefs, s => { });
+            var p = new Player(Prefs);
+            var screen = p.Do("wait 2", "click Config", "click Money", "click Shop", "click 扩建酒吧Lv2", "wait 2");
+            Assert.Contains(string.Format("tavern/Money \"{0}\"", p.Session.Store.Money), screen);
+        }
+
+        [Fact]
         public void ATappedHeroSaysALineOfItsOwn()
         {
             Player.Save(Prefs, s => attend(s, 2));

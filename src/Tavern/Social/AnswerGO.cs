@@ -58,6 +58,7 @@ namespace Tavern.Social
 
 		void Start ()
 		{
+			StartCoroutine (stepLoading (0));
 			fetchPostQueue ();
 			BackStack.Push (OnCloseClick);
 		}

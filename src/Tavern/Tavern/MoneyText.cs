@@ -23,13 +23,14 @@ namespace Tavern.Tavern
 		}
 
 		/// <summary>
-		/// Speed is set so any change is covered in 0.5 s, e.g. +100 coins gives 200 per second.
+		/// Speed is set at each change so the distance left is covered in 0.5 s, e.g. +100 coins
+		/// gives 200 per second.
 		/// </summary>
 		void Update() 
 		{
 			if (prevMoney != Store.Money)
 			{
-				speed = (Store.Money - prevMoney) / time;
+				speed = (Store.Money - value) / time;
 			}
 			prevMoney = Store.Money;
 
