@@ -27,7 +27,8 @@ namespace Tavern.Tests
         }
 
         /// <summary>
-        /// The built host as a separate player on Twitter (the picker takes its network once a run).
+        /// The built host as a separate player on Twitter (the picker takes its network once a run),
+        /// on the test's save or, when it has none, a tavern one.
         /// </summary>
         string twitter(params string[] commands)
         {
