@@ -158,6 +158,12 @@ namespace Tavern.Tests
             p.Do("wait 1");
             Assert.True(failed);
             Assert.True(Weibo.HasSession);
+
+            // A failure the SDK gives as plain text fails the request too.
+            failed = false;
+            Weibo.RequestAccount(_ => { }, () => failed = true);
+            GameObject.Find("WeiboGameObject").SendMessage("RequestFail", "timeout");
+            Assert.True(failed);
         }
 
         [Fact]

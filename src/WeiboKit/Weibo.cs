@@ -102,9 +102,15 @@ namespace WeiboKit
                 int errorCode = 0;
                 if (!int.TryParse(response, out errorCode))
                 {
-                    var failResponse = JsonUtility.FromJson<FailResponse>(response);
-                    if (failResponse != null)
-                        errorCode = failResponse.error_code;
+                    try
+                    {
+                        var failResponse = JsonUtility.FromJson<FailResponse>(response);
+                        if (failResponse != null)
+                            errorCode = failResponse.error_code;
+                    }
+                    catch (ArgumentException)
+                    {
+                    }
                 }
                 // These codes clear the stored token, so HasSession turns false before fail runs.
                 if ((21314 <= errorCode && errorCode <= 21317) || errorCode == 21327 || errorCode == 21332)

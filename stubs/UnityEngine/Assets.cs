@@ -80,7 +80,7 @@ namespace UnityEngine
     /// <summary>
     /// Reads file:// addresses; there is no network here, so any other address reports an error.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         public WWW(string url)
         {
@@ -101,6 +101,11 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
         public Texture2D texture { get; private set; }
         public bool isDone { get { return true; } }
+
+        public void Dispose()
+        {
+            bytes = null;
+        }
 
         public static string EscapeURL(string s)
         {

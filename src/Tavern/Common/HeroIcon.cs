@@ -132,14 +132,16 @@ namespace Tavern.Common
         {
             if (!IconCache.ContainsKey(url))
             {
-                var www = new WWW(url);
-                yield return www;
-                // On error the icon and front layer stay as they were.
-                if (www.error != null && www.error.Length > 0)
+                using (var www = new WWW(url))
                 {
-                    yield break;
+                    yield return www;
+                    // On error the icon and front layer stay as they were.
+                    if (www.error != null && www.error.Length > 0)
+                    {
+                        yield break;
+                    }
+                    IconCache[url] = www.texture;
                 }
-                IconCache[url] = www.texture;
             }
             IconImage.gameObject.SetActive(true);
             IconImage.texture = IconCache[url];

@@ -44,6 +44,9 @@ namespace Tavern.Popup {
             iconURL = null;
         }
         public void Apply(ITalkLine line, Dictionary<string, string> rivalName, Dictionary<string, string> rivalIcon) {
+            // An earlier speaker's parked or loading avatar must not land on this one.
+            iconURL = null;
+            StopAllCoroutines();
             if (line.HeroID == -1) {
                 NameText.gameObject.SetActive(false);
                 IconLayoutGO.SetActive(false);
@@ -97,12 +100,13 @@ namespace Tavern.Popup {
         /// </summary>
         IEnumerator loadIcon(string url) {
             if (!HeroIcon.IconCache.ContainsKey(url)) {
-                WWW www = new WWW(url);
-                yield return www;
-                if (www.error != null && www.error.Length > 0) {
-                    yield break;
+                using (WWW www = new WWW(url)) {
+                    yield return www;
+                    if (www.error != null && www.error.Length > 0) {
+                        yield break;
+                    }
+                    HeroIcon.IconCache[url] = www.texture;
                 }
-                HeroIcon.IconCache[url] = www.texture;
             }
             // White tint shows the texture unchanged, undoing the colour set for the initial.
             IconImage.color = Color.white;

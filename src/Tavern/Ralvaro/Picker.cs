@@ -117,6 +117,7 @@ namespace Tavern.Ralvaro {
         [NonSerialized] public Action BackCallback = () => { };
 
         private List<GameObject> items = new List<GameObject>();
+        private bool pushed;
 
         private IEnumerator Start() {
             StartCoroutine(stepLoading(0));
@@ -127,11 +128,14 @@ namespace Tavern.Ralvaro {
             // a back press before then does not reach this picker.
             yield return new WaitForSeconds(0.5f);
             BackStack.Push(OnBackClick);
+            pushed = true;
         }
         private void OnDestroy() {
-            // Pops whatever is on top of the stack, assuming this picker's handler is still the
-            // most recent push.
-            BackStack.Pop();
+            // Pops whatever is on top of the stack once this picker's handler has been pushed,
+            // assuming it is still the most recent push.
+            if (pushed) {
+                BackStack.Pop();
+            }
         }
 
         public void OnSearchClick() {
@@ -200,13 +204,14 @@ namespace Tavern.Ralvaro {
             GetComponent<Button>().onClick.AddListener(() => Callback(User));
         }
         private IEnumerator loadIcon(string url) {
-            var www = new WWW(url);
-            yield return www;
-            // On a failed download the icon keeps its prefab texture.
-            if (www.error != null && www.error.Length > 0) {
-                yield break;
+            using (var www = new WWW(url)) {
+                yield return www;
+                // On a failed download the icon keeps its prefab texture.
+                if (www.error != null && www.error.Length > 0) {
+                    yield break;
+                }
+                IconImage.texture = www.texture;
             }
-            IconImage.texture = www.texture;
         }
     }
 }

@@ -74,12 +74,13 @@ namespace Tavern.Social
 		}
 
 		IEnumerator loadIcon(string url){
-			WWW www = new WWW (url);
-			yield return www;
-			if (www.error != null && www.error.Length > 0) {
-				yield break;
+			using (WWW www = new WWW (url)) {
+				yield return www;
+				if (www.error != null && www.error.Length > 0) {
+					yield break;
+				}
+				IconImage.texture = www.texture;
 			}
-			IconImage.texture = www.texture;
 		}
 	}
 }

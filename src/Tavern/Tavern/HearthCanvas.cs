@@ -177,11 +177,11 @@ namespace Tavern.Tavern
             const int speed = 1000;
             hero.Down();
             return DOTween.Sequence()
-                .Append(rt.DOLocalMoveY(orgPos.y, Mathf.Abs(orgPos.y) / speed).SetEase(Ease.Linear)).AppendCallback(() =>
+                .Append(rt.DOLocalMoveY(orgPos.y, Mathf.Abs(orgPos.y - rt.localPosition.y) / speed).SetEase(Ease.Linear)).AppendCallback(() =>
                 {
                     hero.Left();
                 })
-                .Append(rt.DOLocalMoveX(orgPos.x, Mathf.Abs(orgPos.x) / speed).SetEase(Ease.Linear));
+                .Append(rt.DOLocalMoveX(orgPos.x, Mathf.Abs(orgPos.x - rt.localPosition.x) / speed).SetEase(Ease.Linear));
         }
 
         private class Keyword

@@ -24,8 +24,8 @@ namespace Tavern.Tavern {
 		public GameObject PickPrefab;  // SNSアカウントを選ぶページPrefab
 		public Action CancelCallback = () => { };  // この画面を閉じたときに呼ばれる処理
 		/// <summary>
-		/// page2 holds only the most recently opened sub-page; opening another before the slide-out
-		/// finishes replaces the reference the pending Destroy reads.
+		/// page2 holds only the most recently opened sub-page; a slide-out destroys the page it
+		/// moved, even when another has been opened meanwhile.
 		/// </summary>
 		private GameObject page2;  // 編集するページ
 
@@ -78,7 +78,7 @@ namespace Tavern.Tavern {
 			// The edit page is destroyed only after it has slid fully off, so it stays visible
 			// during the transition.
 			rt.DOAnchorPosX (rt.rect.width, 0.2f).SetEase (Ease.Linear).OnComplete (() => {
-				Destroy (page2);
+				Destroy (rt.gameObject);
 			});
 			Audio?.PlayOK ();
 		}
@@ -141,7 +141,7 @@ namespace Tavern.Tavern {
 			});  // 左に出す
 			RectTransform rt = page2.GetComponent<RectTransform> ();
 			rt.DOAnchorPosX (rt.rect.width, 0.2f).SetEase (Ease.Linear).OnComplete (() => {
-				Destroy (page2);
+				Destroy (rt.gameObject);
 			});
 		}
 

@@ -97,14 +97,15 @@ public class TavernCanvas : MonoBehaviour {
   }
 
   private void setPadding(float bannerHeight) {
-    // Bottom padding is the safe-area inset plus the banner height, floored at zero, with both
-    // converted from screen pixels to canvas units.
-    var safeBottom = Screen.height - Screen.safeArea.yMax;
+    // The safe area's origin is the bottom left, so its y is the bottom inset. Bottom padding is
+    // that inset plus the banner height, floored at zero, with both converted from screen pixels to
+    // canvas units.
+    var safeBottom = Screen.safeArea.y;
     var totalBottomPadding = safeBottom + Mathf.Max (bannerHeight, 0);
     UILayoutGroup.padding = new RectOffset (
       UILayoutGroup.padding.left,
       UILayoutGroup.padding.right,
-      Mathf.FloorToInt (Screen.safeArea.y / TavernCanvasScaler.ScaleFactor),
+      Mathf.FloorToInt ((Screen.height - Screen.safeArea.yMax) / TavernCanvasScaler.ScaleFactor),
       Mathf.FloorToInt (totalBottomPadding / TavernCanvasScaler.ScaleFactor)
     );
 

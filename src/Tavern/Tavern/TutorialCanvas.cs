@@ -38,6 +38,7 @@ namespace Tavern.Tavern
         TavernHero chief, buddy;
         GameObject emoGO;
         GameObject arrgo;
+        GameObject shopGO;
         bool canChiefTap;
         bool canBuddyTap;
 
@@ -238,7 +239,7 @@ namespace Tavern.Tavern
         }
 
         /// <summary>
-        /// A second tap while the frame is visible just hides it.
+        /// A second tap while the frame is visible hides it and destroys its shop.
         /// </summary>
         public void OnShopClick()
         {
@@ -247,11 +248,12 @@ namespace Tavern.Tavern
             if (FrameImage.IsActive())
             {
                 FrameImage.gameObject.SetActive(false);
+                Destroy(shopGO);
                 return;
             }
 
             FrameImage.gameObject.SetActive(true);
-            var shopGO = Instantiate(ShopPrefab, FrameImage.transform);
+            shopGO = Instantiate(ShopPrefab, FrameImage.transform);
             var script = shopGO.GetComponent<ShopGO>();
             script.TabGO.SetActive(false);
             script.Audio = Audio;
