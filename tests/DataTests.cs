@@ -133,7 +133,7 @@ namespace Tavern.Tests
             Assert.Equal("「" + open + "小弓" + close + "和" + open + "集英" + close + "来了」", talk.Line.Text);
             var tag = talk.Line.TagAt[0];
             Assert.Equal(1, tag.OpenLT);
-            Assert.Equal(1 + open.Length, tag.OpneGT);
+            Assert.Equal(1 + open.Length, tag.OpenGT);
             Assert.Equal(close, talk.Line.Text.Substring(tag.CloseLT, tag.CloseGT - tag.CloseLT));
             Assert.Equal(2, talk.Line.TagAt.Length);
 

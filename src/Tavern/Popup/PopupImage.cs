@@ -87,8 +87,7 @@ namespace Tavern.Popup
         {
             yield return null;
 
-            var p2 = Page2;
-            p2.localPosition += new Vector3(Page2.rect.width, 0, 0);
+            Page2.localPosition += new Vector3(Page2.rect.width, 0, 0);
         }
 
         void Update()
@@ -114,18 +113,18 @@ namespace Tavern.Popup
                 // and its closing tag is appended so the markup stays balanced.
                 foreach (var tag in talk.Line.TagAt)
                 {
-                    if (tag.OpenLT <= letter && letter <= tag.OpneGT)
+                    if (tag.OpenLT <= letter && letter <= tag.OpenGT)
                     {
-                        letter = tag.OpneGT + 1;
+                        letter = tag.OpenGT + 1;
                         gs = talk.Line.Text.Substring(tag.CloseLT, tag.CloseGT - tag.CloseLT);
                         // Pulling startAt back by the tag's length keeps the reveal pace the same,
                         // so tag characters take no visible time.
-                        startAt -= 1f * (tag.OpneGT - tag.OpenLT + 1) / speed;
+                        startAt -= 1f * (tag.OpenGT - tag.OpenLT + 1) / speed;
                         continue;
                     }
                     // Between the opening and closing tag, the closing tag is still appended so
                     // the partial text renders styled.
-                    if (tag.OpneGT < letter && letter < tag.CloseLT)
+                    if (tag.OpenGT < letter && letter < tag.CloseLT)
                     {
                         gs = talk.Line.Text.Substring(tag.CloseLT, tag.CloseGT - tag.CloseLT);
                         continue;
@@ -332,7 +331,7 @@ namespace Tavern.Popup
         /// </summary>
         void onBuddyClick()
         {
-            var gamet = Store.LoveMap;
+            var loveMap = Store.LoveMap;
             for (var i = 0; i < Store.Hero.Length; i++)
             {
                 var hero = Store.Hero[i];
@@ -350,7 +349,7 @@ namespace Tavern.Popup
                 {
                     continue;
                 }
-                if (gamet[i] != -1)
+                if (loveMap[i] != -1)
                 {
                     continue;
                 }

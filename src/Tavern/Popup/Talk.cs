@@ -87,7 +87,7 @@ namespace Tavern.Popup {
                     lastFork.JumpTo = new int[2];
                     Lines.Add(lastFork);
                 } else if ( newLineKey.StartsWith(Keyword.branch) ) {
-                    int idx = (int)int.Parse(newLineKey.Substring(Keyword.branch.Length));
+                    int idx = int.Parse(newLineKey.Substring(Keyword.branch.Length));
                     // Every branch after the first is preceded by a Finish marker, so the previous
                     // branch ends before running into the next one.
                     if (idx > 0){
@@ -99,7 +99,7 @@ namespace Tavern.Popup {
                 } else if ( newLineKey.StartsWith("c") ) {
                     // Only the single digit after "c" is read, so hero IDs are 0-9; "r" rivals
                     // likewise use a one-character key.
-                    AddLine(getText(), (int)int.Parse(newLineKey.Substring(1,1)), string.Empty);
+                    AddLine(getText(), int.Parse(newLineKey.Substring(1,1)), string.Empty);
                 } else if ( newLineKey.StartsWith("r") ) {
                     AddLine(getText(), 0, newLineKey.Substring(1,1));
                 } else {
@@ -153,7 +153,7 @@ namespace Tavern.Popup {
                 i = text.IndexOf(NameCloseTag, j);
                 tagAt.Add( new TagAt() {
                     OpenLT = j,
-                    OpneGT = j + NameOpenTag.Length,
+                    OpenGT = j + NameOpenTag.Length,
                     CloseLT = i,
                     CloseGT = i + NameCloseTag.Length
                 });

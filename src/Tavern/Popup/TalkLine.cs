@@ -53,10 +53,7 @@ namespace Tavern.Popup
     public struct TagAt
     {
         public int OpenLT;
-        /// <summary>
-        /// Spelled OpneGT; keep this name, since references to the field depend on it.
-        /// </summary>
-        public int OpneGT;
+        public int OpenGT;
         public int CloseLT;
         public int CloseGT;
     }
