@@ -295,9 +295,8 @@ namespace Tavern.Quest {
                     var dummy = new Dictionary<string, string>();  // rubyなし
                     log.GetComponent<TalkerGO>().Apply(line, dummy, dummy);
                     log.transform.Find("text/body").GetComponent<Text>().text = line.Text;
-                    var lineAt = idx;
                     var logAt = logs.Count;
-                    log.GetComponent<Button>().onClick.AddListener(() => onLogClick(cursorAt, lineAt, logAt));
+                    log.GetComponent<Button>().onClick.AddListener(() => onLogClick(cursorAt, idx, logAt));
                     logs.Add(log);
                 };
                 popup.LineDoneCallback = () => {

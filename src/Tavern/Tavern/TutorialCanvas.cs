@@ -206,7 +206,7 @@ namespace Tavern.Tavern
             SmokePanel.gameObject.SetActive(true);
             Destroy(emoGO);
             Destroy(arrgo);
-            foucs(Chief.gameObject).OnComplete(() =>
+            focus(Chief.gameObject).OnComplete(() =>
             {
                 popupGameObject = Instantiate(PopupPrefab, transform);
                 popupGameObject.GetComponent<PopupImage>().Audio = Audio;
@@ -223,7 +223,7 @@ namespace Tavern.Tavern
             SmokePanel.gameObject.SetActive(true);
             Destroy(emoGO);
             Destroy(arrgo);
-            foucs(Buddy.gameObject).OnComplete(() =>
+            focus(Buddy.gameObject).OnComplete(() =>
             {
                 popupGameObject = Instantiate(PopupPrefab, transform);
                 popupGameObject.GetComponent<PopupImage>().Audio = Audio;
@@ -232,7 +232,7 @@ namespace Tavern.Tavern
             Audio.PlayOK();
         }
 
-        Sequence foucs(GameObject target)
+        Sequence focus(GameObject target)
         {
             var targetRT = target.GetComponent<RectTransform>();
             return MapScroll.Focus(targetRT, false);
@@ -428,9 +428,8 @@ namespace Tavern.Tavern
 
             emoGO = Instantiate(EmoPrefab, MapScroll.GetComponent<ScrollRect>().content);
             emoGO.GetComponent<EmoImage>().Dot();
-            var emoGORT = target.GetComponent<RectTransform>();
-            var emoPos = emoGORT.localPosition;
-            emoPos.y = emoPos.y + (emoGORT.rect.height / 2);
+            var emoPos = targetRT.localPosition;
+            emoPos.y = emoPos.y + (targetRT.rect.height / 2);
             emoGO.GetComponent<RectTransform>().localPosition = emoPos;
         }
 
