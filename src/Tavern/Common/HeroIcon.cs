@@ -32,14 +32,14 @@ namespace Tavern.Common
                 // Slice 1 is the standing middle pose.
                 this.BackImage.sprite = Resources.LoadAll<Sprite>(backPath)[1];
                 this.FrontImage.sprite = Resources.LoadAll<Sprite>(frontPath)[1];
-                var rivalID = this.Store.Hero[this._heroID].TwID;
+                var heroTwID = this.Store.Hero[this._heroID].TwID;
                 // With RivalID set, the icon comes from the cached rival; without it, from the
                 // hero's IconURL. If neither applies, the front layer and icon are hidden.
-                if (rivalID > 0 && this.RivalID.Length > 0 && Ralvaro.Picker.CachedRival(rivalID, this.RivalID) != null)
+                if (heroTwID > 0 && this.RivalID.Length > 0 && Ralvaro.Picker.CachedRival(heroTwID, this.RivalID) != null)
                 {
-                    StartCoroutine(loadIcon(Ralvaro.Picker.CachedRival(rivalID, this.RivalID).LargeIcon));
+                    StartCoroutine(loadIcon(Ralvaro.Picker.CachedRival(heroTwID, this.RivalID).LargeIcon));
                 }
-                else if (rivalID > 0 && this.RivalID.Length == 0)
+                else if (heroTwID > 0 && this.RivalID.Length == 0)
                 {
                     StartCoroutine(loadIcon(this.Store.Hero[this._heroID].IconURL));
                 }

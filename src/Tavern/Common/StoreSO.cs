@@ -168,8 +168,8 @@ namespace Tavern.Common
         {
             // The memory slot is picked from the offense/defense pair: pair index 0 gives key 4,
             // index 2 gives key 14.
-            var steps = new Couple(store.HeroOffense, store.HeroDefense).IndexIn(6);
-            var memoryKey = ((steps + 1) * 5) - 1;
+            var couple = new Couple(store.HeroOffense, store.HeroDefense).IndexIn(6);
+            var memoryKey = ((couple + 1) * 5) - 1;
             // The toast is set only for a memory not yet seen, checked before Attack runs.
             if (store.Memory[memoryKey] == 0)
             {

@@ -34,8 +34,8 @@ namespace Tavern.Tavern {
 			// With a cached account, the hero is linked to it at once and the shown name comes
 			// from the store; otherwise the name starts empty, so commit is refused until one is
 			// entered.
-			if (global::Tavern.Ralvaro.Picker.CachedUser != null) {
-				Store.SetHeroTw (HeroID, global::Tavern.Ralvaro.Picker.CachedUser);
+			if (Picker.CachedUser != null) {
+				Store.SetHeroTw (HeroID, Picker.CachedUser);
 				Hero.HeroID = HeroID;
 				NameText.text = Store.HeroName (HeroID);
 			} else {

@@ -16,7 +16,7 @@ namespace Tavern.Tavern {
 		public GameObject PopupPrefab;  // ポップアップのPrefab
 		public StoreSO Store;
 		public CommonAudioSource Audio;
-		public Action<global::Tavern.Popup.PopupImage.Result> DoneCallback;  // ポップアップの表示が終わったときの処理
+		public Action<PopupImage.Result> DoneCallback;  // ポップアップの表示が終わったときの処理
 		private GameObject popupGameObject;  // ポップアップオブジェクト
 		/// <summary>
 		/// A queue of scripts; index 0 is the one showing, and later entries play in order after it
@@ -67,9 +67,9 @@ namespace Tavern.Tavern {
 					// The pair of the questing hero and the buddy is mapped to an index among 6
 					// heroes; the story value is stored one higher than the value SwallowImage
 					// uses, hence the -1.
-					int couple = Store.Story [new Couple (Store.HeroQuest, result.Buddy).IndexIn (6)];
-					SwallowImage.Story = couple - 1;
-					SwallowImage.Success = Store.Quest.Equals (Common.StoreQuestState.Success);
+					int story = Store.Story [new Couple (Store.HeroQuest, result.Buddy).IndexIn (6)];
+					SwallowImage.Story = story - 1;
+					SwallowImage.Success = Store.Quest.Equals (StoreQuestState.Success);
 					SmokeImage.gameObject.SetActive (true);
 					DOTween.Sequence ()
 						.Append (SmokeImage.DOFade (1.0f, 1.0f).SetEase (Ease.Linear))

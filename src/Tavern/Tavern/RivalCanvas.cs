@@ -74,12 +74,12 @@ namespace Tavern.Tavern {
 			// A copy, so swapping in SNS names below leaves the shared static table unchanged.
 			names = new Dictionary<string, string> (RivalName [HeroID]);
 			// ライバルを取得していたら名前とアイコンを差し替える
-			SNSUser user = global::Tavern.Ralvaro.Picker.CachedRival(Store.Hero[HeroID].TwID, "a");
+			SNSUser user = Picker.CachedRival(Store.Hero[HeroID].TwID, "a");
 			if (user != null) {
 				names ["a"] = user.Name;
                 icons["a"] = user.LargeIcon;
             }
-			SNSUser user2 = global::Tavern.Ralvaro.Picker.CachedRival (Store.Hero [HeroID].TwID, "b");
+			SNSUser user2 = Picker.CachedRival (Store.Hero [HeroID].TwID, "b");
 			if (user2 != null) {
 				names ["b"] = user2.Name;
                 icons ["b"] = user2.LargeIcon;
